@@ -321,7 +321,7 @@ namespace GarviZa
 
         public static void logMerchant(string __rsp, Iso8583 DE, string __idSerial, string __cuenta, string __mensaje)
         {
-            string pathLog = (Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase.ToString()).Remove(0, 6)) + "\\logMerchant.txt";
+            string pathLog = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "logMerchant.txt");
             string Logheader = string.Empty;
             string __traza = (DE)[2];
             string __aut = (DE)[38] == null ? "N/A" : (DE)[38];

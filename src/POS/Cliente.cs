@@ -1,7 +1,7 @@
 using System.Management;
 using System;
 using GarviZa.Modo_Captura;
-using OpenIsoBanesco;
+using OpenIsoLanverix;
 using GarviZa.Generalidades_PinPad;
 using System.Threading;
 using System.Text;
@@ -367,7 +367,7 @@ namespace GarviZa.POS
                         else
                             iso[3] = "004000";
                         full = true;
-                        respuesta.Exito = false;
+                        respuesta.Exito = true;
                         break;
                     case "02":
                         respuesta.CodigoRespuesta = 1;
@@ -407,7 +407,7 @@ namespace GarviZa.POS
                 var card = iso[2];
                 #region Pago INSTA Iso BOLD
                 REST.RestClient client = new REST.RestClient();
-                client.EndPoint = "https://api.solvatia.com/pos";
+                client.EndPoint = Properties.Settings.Default.Pasarela;
                 client.Method = REST.HttpVerb.POST;
                 client.ContentType = "application/x-www-form-urlencoded";
                 StringBuilder sb = new StringBuilder();

@@ -1,4 +1,5 @@
 using GarviZa.Verifone.Vx820;
+using GarviZa.Trazas;
 using System;
 using System.Collections.Generic;
 
