@@ -139,6 +139,9 @@ namespace GarviZa.Generalidades_PinPad
         {
             if (puerto == null || !puerto.IsOpen)
             {
+                // Un puerto con ruta que no existe es un PinPad desconectado, no un acceso denegado.
+                if (Path.IsPathRooted(Properties.Settings.Default.Puerto) && !File.Exists(Properties.Settings.Default.Puerto))
+                    throw new FileNotFoundException(Properties.Settings.Default.Puerto);
                 puerto = new SerialPort(Properties.Settings.Default.Puerto, 9600, Parity.None, 8, StopBits.One);
                 puerto.WriteTimeout = TiempoRespuesta;
                 puerto.Open();
@@ -197,15 +200,15 @@ namespace GarviZa.Generalidades_PinPad
         }
 
         /// <summary>
-        /// Código de puerto para una falla de la conexión (los que nombran Cliente y EstadoOperacionVx).
+        /// Código de puerto para una falla del intercambio (los que nombran Cliente y EstadoOperacionVx).
         /// </summary>
         internal static string CodigoPuerto(Exception __ex)
         {
             if (__ex is TimeoutException) return "C7";
-            if (__ex is InvalidDataException) return "C8";
             if (__ex is UnauthorizedAccessException) return "C4";
-            if (__ex is ArgumentException) return "C2";
-            return "C0";
+            if (__ex is IOException) return "C0";
+            // Una respuesta que no se pudo leer.
+            return "C8";
         }
         #endregion
     }

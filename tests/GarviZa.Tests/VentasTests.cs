@@ -90,6 +90,14 @@ namespace GarviZa.Tests
         }
 
         [Fact]
+        public void Compra_SinPuerto_Codigo99()
+        {
+            Properties.Settings.Default.Puerto = "/tmp/garviza-no-existe";
+            Properties.Settings.Default.Modelo = 'V';
+            Assert.Equal(99, Compra(Objetos.TipoCuenta.Credito).CodigoRespuesta);
+        }
+
+        [Fact]
         public void Compra_DebitoConCuentaCredito_Codigo4()
         {
             using (new Dispositivo('V', "275123456", Dispositivo.Maestro(true), true))
