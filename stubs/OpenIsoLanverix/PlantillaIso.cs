@@ -13,7 +13,7 @@ namespace OpenIsoLanverix
     }
 
     /// <summary>Forma en que un campo va en el mensaje.</summary>
-    public enum FormatoCampo
+    internal enum FormatoCampo
     {
         NumericoFijo,   // n: relleno con '0' a la izquierda
         AlfaFijo,       // an/ans: relleno con espacios a la derecha
@@ -28,7 +28,7 @@ namespace OpenIsoLanverix
     #region CampoIso
 
     /// <summary>Definición de un campo: formato, longitud (fija o máxima) y si exige dígitos.</summary>
-    public sealed class CampoIso
+    internal sealed class CampoIso
     {
         public int Numero { get; }
         public FormatoCampo Formato { get; }
@@ -63,20 +63,20 @@ namespace OpenIsoLanverix
     {
         private readonly Dictionary<int, CampoIso> _campos = new Dictionary<int, CampoIso>();
 
-        public RedIso Red { get; }
+        internal RedIso Red { get; }
 
-        public PlantillaIso(RedIso red)
+        internal PlantillaIso(RedIso red)
         {
             Red = red;
         }
 
-        public void Agregar(int numero, FormatoCampo formato, int longitud, bool soloDigitos = false)
+        internal void Agregar(int numero, FormatoCampo formato, int longitud, bool soloDigitos = false)
         {
             _campos[numero] = new CampoIso(numero, formato, longitud, soloDigitos);
         }
 
         /// <summary>Definición del campo; los no listados son LLLVAR de texto (máx. 999).</summary>
-        public CampoIso Campo(int numero)
+        internal CampoIso Campo(int numero)
         {
             return _campos.TryGetValue(numero, out CampoIso campo)
                 ? campo
@@ -84,7 +84,7 @@ namespace OpenIsoLanverix
         }
 
         /// <summary>Plantilla de BANESCO (47, 48, 54, 56, 60..63, 90: LLLVAR de texto por defecto).</summary>
-        public static PlantillaIso Banesco()
+        internal static PlantillaIso Banesco()
         {
             var p = new PlantillaIso(RedIso.BANESCO);
             int[] numeros = { 3, 4, 7, 11, 12, 13, 14, 18, 19, 22, 23, 24, 25, 49 };
