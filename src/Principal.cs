@@ -158,9 +158,8 @@ namespace GarviZa
             string[] r;
             while (!financiero)
             {
-                string p = "CF0";
-                r = detalles.Intercambio("CF0", construir.CF0(true), DetalleDispositivos.TiempoRespuesta);
-                codigo = new DesgloseMensajeIngenico(r[1], r[0]).configuracionPinPad(ref __mensaje, ref p);
+                string p = "LWK";
+                codigo = detalles.ConfiguracionIngenico(__mensaje);
                 if (codigo != "00") return codigo;
                 r = detalles.Intercambio("LWK", construir.LWK(__mensaje), DetalleDispositivos.TiempoRespuesta);
                 codigo = new DesgloseMensajeIngenico(r[1], r[0]).OtrasRespuestas(ref p);

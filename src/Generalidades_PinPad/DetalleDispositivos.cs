@@ -34,7 +34,7 @@ namespace GarviZa.Generalidades_PinPad
             try
             {
                 if (Modelo() == 'I')
-                    return Intercambio("CF0", new ConstruirMensajeIngenico().CF0(true), TiempoRespuesta)[1].Substring(4, 2) == "00";
+                    return ConfiguracionIngenico(new MensajeISO()) == "00";
                 return new DatosTerminal().DatosTemporalPinPad(Intercambio("Z1", null, TiempoRespuesta)[1]) == "00";
             }
             catch (Exception) { return false; }
@@ -65,14 +65,9 @@ namespace GarviZa.Generalidades_PinPad
         {
             try
             {
-                string p = "CF0";
+                string p;
                 bool reiniciado;
-                if (Modelo() == 'I')
-                {
-                    string[] r = Intercambio("CF0", new ConstruirMensajeIngenico().CF0(true), TiempoRespuesta);
-                    MensajeISO mensaje = new MensajeISO();
-                    reiniciado = new DesgloseMensajeIngenico(r[1], r[0]).configuracionPinPad(ref mensaje, ref p) == "00";
-                }
+                if (Modelo() == 'I') reiniciado = ConfiguracionIngenico(new MensajeISO()) == "00";
                 else reiniciado = Intercambio("Z8", new ConstruirMensajeVerifone().Z8(out p), TiempoRespuesta)[1] == "00";
                 if (__reiniciarFlujo) Principal.financiero = false;
                 return reiniciado;
@@ -88,12 +83,10 @@ namespace GarviZa.Generalidades_PinPad
         {
             try
             {
-                string p = "CF0";
-                MensajeISO mensaje = new MensajeISO();
+                string p;
                 if (Modelo() == 'I')
                 {
-                    string[] r = Intercambio("CF0", new ConstruirMensajeIngenico().CF0(true), TiempoRespuesta);
-                    if (new DesgloseMensajeIngenico(r[1], r[0]).configuracionPinPad(ref mensaje, ref p) != "00") return "000000000";
+                    if (ConfiguracionIngenico(new MensajeISO()) != "00") return "000000000";
                 }
                 else
                 {
@@ -122,6 +115,17 @@ namespace GarviZa.Generalidades_PinPad
         public string CodigoOperacionDebito(string __terminalBanda)
         {
             return (__terminalBanda == "IB") ? "*PIN" : "*E02";
+        }
+
+        /// <summary>
+        /// Configuración del iPP320 (CF0): deja el serial en Principal.SerialTerminal y devuelve el
+        /// estatus del PinPad.
+        /// </summary>
+        internal string ConfiguracionIngenico(MensajeISO __mensaje)
+        {
+            string p = "CF0";
+            string[] r = Intercambio("CF0", new ConstruirMensajeIngenico().CF0(true), TiempoRespuesta);
+            return new DesgloseMensajeIngenico(r[1], r[0]).configuracionPinPad(ref __mensaje, ref p);
         }
         #endregion
 
