@@ -127,9 +127,8 @@ namespace GarviZa
             string output = string.Empty;
             while (i < bin.Length)
             {
-                // ToString("X") does not pad, so a group of eight bits below 0x10 yields a single
-                // digit, e.g. "00001100" with 8 gives "C", not "0C".
-                output += Convert.ToInt32(bin.Substring(i, posiciones), 2).ToString("X");
+                // Each group gives one hex digit per four bits, e.g. "00001100" with 8 gives "0C".
+                output += Convert.ToInt32(bin.Substring(i, posiciones), 2).ToString("X" + (posiciones + 3) / 4);
                 i += posiciones;
             }
             return output.ToString();

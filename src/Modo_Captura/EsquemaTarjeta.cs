@@ -63,13 +63,12 @@ namespace GarviZa.Modo_Captura
 
             };
 
-            // Matches when the table AID contains the given value, so a short prefix such as
-            // "A000000003" matches the first VISA entry. An empty string matches the first entry
-            // in the list.
-            EsquemaTarjeta _Dato_rango = esquemaDetarjetas.Find(r => r.Identificador.Contains(idAplicacion));
+            // Matches when the card AID contains the table AID, so a card AID with a suffix not
+            // listed, such as "A0000000031010FF", matches the first VISA entry.
+            EsquemaTarjeta _Dato_rango = esquemaDetarjetas.Find(r => idAplicacion.Contains(r.Identificador));
 
             /*AID o ADF permitidos o adicionales*/
-            ciclos = esquemaDetarjetas.Where(r => r.Identificador.Contains(idAplicacion)).Select(r => r.Identificador).ToArray();
+            ciclos = esquemaDetarjetas.Where(r => idAplicacion.Contains(r.Identificador)).Select(r => r.Identificador).ToArray();
 
             if (_Dato_rango != null)
             {
@@ -153,7 +152,7 @@ namespace GarviZa.Modo_Captura
                 new EsquemaTarjeta(){Producto = "MASTERCARD",VersionApl ="0002",Tdenial="0400000000",Tonline ="FC5080A000",Tdefault ="FC50ACF800"},
                 new EsquemaTarjeta(){Producto = "MAESTRO",VersionApl ="0002",Tdenial="0400000000",Tonline ="FC50ACF800",Tdefault ="FC50ACA000"},
                 new EsquemaTarjeta(){Producto = "AMEX",VersionApl ="0001",Tdenial="0100000000",Tonline ="D84000F800",Tdefault ="D84000A800"},
-                new EsquemaTarjeta(){Producto = "BARICOMPRAS",VersionApl ="0001",Tdenial="0100000000",Tonline ="D84000F800",Tdefault ="D84000A800"},
+                new EsquemaTarjeta(){Producto = "BANRICOMPRAS",VersionApl ="0001",Tdenial="0100000000",Tonline ="D84000F800",Tdefault ="D84000A800"},
                 new EsquemaTarjeta(){Producto = "MIRC",VersionApl ="0001",Tdenial="0100000000",Tonline ="D84000F800",Tdefault ="D84000A800"},
                 new EsquemaTarjeta(){Producto = "MIRD",VersionApl ="0001",Tdenial="0100000000",Tonline ="D84000F800",Tdefault ="D84000A800"},
                 new EsquemaTarjeta(){Producto = "INTERAC",VersionApl ="0001",Tdenial="0100000000",Tonline ="D84000F800",Tdefault ="D84000A800"}, // CAMBIO AL 11/03/2019

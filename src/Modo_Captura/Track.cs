@@ -22,8 +22,8 @@ namespace GarviZa.Modo_Captura
 
             try
             {
-                // Used when the track has track 1 or 'B' markers. Otherwise trazaEncriptada is
-                // still empty and Substring throws, which the catch turns into service code 0.
+                // Used when the track has track 1 or 'B' markers. Otherwise the track is track 2
+                // alone: DE035 runs from after ';' up to '?', with '=' read as 'D'.
                 if (__traza.Contains('%') || __traza.Contains('B'))
                 {
                     trackOne = __traza.IndexOf('^');
@@ -50,7 +50,12 @@ namespace GarviZa.Modo_Captura
                     __datosVpos.DE035 = trazaEncriptada.Substring(track2Pan, track2Vt - track2Pan);
                     string track1Seccion = __datosVpos.DE045.Substring(trackOne, end - 1 - trackOne);
                 }
-                else __datosVpos.DE035 = trazaEncriptada.Substring(0, track2Servicio);
+                else
+                {
+                    trazaEncriptada = __traza.Replace("=", "D").Substring(__traza.IndexOf(";") + 1);
+                    track2Servicio = trazaEncriptada.IndexOf("?");
+                    __datosVpos.DE035 = trazaEncriptada.Substring(0, track2Servicio);
+                }
                 
                 // Odd-length track 2 is padded with 'F' to a whole number of bytes; for example 37
                 // digits becomes 38.

@@ -206,7 +206,8 @@ namespace GarviZa.POS
                 }
                 else
                 {
-                    block.CodigoRespuesta = Convert.ToInt16(codResponse);
+                    // A port status that is not numeric, such as "C0", is reported as code 99.
+                    block.CodigoRespuesta = Int16.TryParse(codResponse, out short codigo) ? codigo : 99;
                     block.Mensaje = __e.Genericos(block.CodigoRespuesta);
                     return block;
                 }
@@ -387,6 +388,7 @@ namespace GarviZa.POS
                         {
                             bucle += 1;
                             Thread.Sleep(5000);
+                            continue;
                         }
                         else
                         {
@@ -480,8 +482,8 @@ namespace GarviZa.POS
                 if (codResponse != "00")
                     Utilidades.logMerchant(codResponse, iso, Principal.SerialTerminal, Enum.GetName(TipoCuenta.GetType(), TipoCuenta), "1");
 
-                // The card-versus-account check runs before the switch on codResponse. A read that
-                // did not finish leaves chip as it was before the call.
+                // The card-versus-account check runs before the switch on codResponse, and only on
+                // a finished read: one that did not finish leaves chip as it was before the call.
                 if (TipoCuenta == Objetos.TipoCuenta.Credito)
                 {
                     if (chip == "DEB")
@@ -497,7 +499,7 @@ namespace GarviZa.POS
                     }
                 }
                 else
-                    if (chip != "DEB")
+                    if (chip != "DEB" && codResponse.Equals("00"))
                     {
                         Respuesta.CodigoRespuesta = 4;
                         Respuesta.Exito = false;
@@ -585,6 +587,7 @@ namespace GarviZa.POS
                         {
                             bucle += 1;
                             Thread.Sleep(5000);
+                            continue;
                         }
                         else
                         {

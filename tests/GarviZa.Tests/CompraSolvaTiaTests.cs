@@ -38,7 +38,10 @@ namespace GarviZa.Tests
                 }
                 using (new Dispositivo('V', null, null))
                 {
-                    Assert.False(new Cliente().CompraSolvaTia("publica", "privada", "12345678", 15.50m, Dispositivo.Llave, Objetos.TipoCuenta.Credito).Exito);
+                    // Sin respuesta del PinPad: diez reintentos y luego el código 3.
+                    Objetos.RespuestaSolvaTia respuesta = new Cliente().CompraSolvaTia("publica", "privada", "12345678", 15.50m, Dispositivo.Llave, Objetos.TipoCuenta.Credito);
+                    Assert.False(respuesta.Exito);
+                    Assert.Equal(3, respuesta.CodigoRespuesta);
                 }
             }
             finally

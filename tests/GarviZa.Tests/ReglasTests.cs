@@ -107,6 +107,48 @@ namespace GarviZa.Tests
         }
         #endregion
 
+        #region Esquema de la tarjeta
+        [Fact]
+        public void EsquemaTarjeta_AidConSufijoYAccionDelProducto()
+        {
+            EsquemaTarjeta esquema = new EsquemaTarjeta();
+            esquema.IdentificadorTarjeta("A0000000031010FF");
+            Assert.Equal("VISA", esquema.Producto);
+            Assert.Equal("CREDITO", esquema.Tipo);
+            esquema.IdentificadorTarjeta("A0000001544442");
+            esquema.AccionTerminal(esquema.Producto);
+            Assert.Equal("0001", esquema.VersionApl);
+        }
+        #endregion
+
+        #region Desglose del Vx820
+        [Fact]
+        public void DesgloseVerifone_CodigoDeLaTarjetaYTrazaSinCodigo()
+        {
+            // Segunda GENERATE AC con AAC y 8A "00": la tarjeta rechaza lo que el host aprobó.
+            string tlv = "4F07A0000000031010" + "570F4761739001010119D251220100000F" + "9F270100" + "8A023030" + "95050000000000" + "9B02E800";
+            MensajeISO mensaje = new MensajeISO();
+            Iso8583 host = null;
+            TagEMV tags = new TagEMV();
+            Track banda = new Track();
+            string estado = "E13";
+            Assert.Equal("20", new DesgloseMensajeVerifone("00E" + tlv.Length.ToString("000") + tlv, 2, true).Compras(ref mensaje, ref host, ref tags, ref banda, ref estado));
+
+            mensaje = new MensajeISO { DE003 = "004000", DE022 = "021" };
+            new DesgloseMensajeVerifone(";4761739001010119=251210100000?", 0, false).OperacionBanda(false, banda, ref mensaje, ref host, ref estado);
+            Assert.Equal("4761739001010119", mensaje.DE002);
+        }
+
+        [Fact]
+        public void Conversiones_GruposDeBitsMontoAdicionalYTeclas()
+        {
+            Assert.Equal("0C01", Utilidades.BinToHex("0000110000000001", 8));
+            Assert.Equal(Utilidades.StringToHexa("000000001000"), new ConstruirMensajeVerifone(new MensajeISO { DE004 = "000000001550", DE054 = "1000" }).MontoA);
+            Assert.Equal("Pulso el boton 4", new TeclaPresionada().teclaPresionada("05"));
+            Assert.False(string.IsNullOrEmpty(new TeclaPresionada().teclaPresionada("04")));
+        }
+        #endregion
+
         #region Mensaje al host
         [Fact]
         public void ArmarMensaje_ElMapaDependeDelModoDeEntrada()
@@ -138,6 +180,9 @@ namespace GarviZa.Tests
             Assert.Equal(101, Track.CodigoServicio);
             Assert.Equal("B4761739001010119^PEREZ/JUAN^2512101000000", mensaje.DE045);
             Assert.Equal("4761739001010119D251210100000F", mensaje.DE035);
+            Track.DesgloseBanda(";4761739001010119=251210100000?", ref mensaje);
+            Assert.Equal("4761739001010119D251210100000F", mensaje.DE035);
+            Assert.Equal(101, Track.CodigoServicio);
             Track.DesgloseBanda("4761739001010119", ref mensaje);
             Assert.Equal(0, Track.CodigoServicio);
         }

@@ -95,6 +95,19 @@ namespace GarviZa.Tests
             Properties.Settings.Default.Puerto = "/tmp/garviza-no-existe";
             Properties.Settings.Default.Modelo = 'V';
             Assert.Equal(99, Compra(Objetos.TipoCuenta.Credito).CodigoRespuesta);
+            Assert.Equal(99, Compra(Objetos.TipoCuenta.Ahorro).CodigoRespuesta);
+            Objetos.DataBlockSolvaTia block = new Cliente().GenerarPaquetePresente(new Objetos.Merchant { Operacion = 1, TipoCuenta = 3, Monto = 15.50m, Terminal = "TERM0001" });
+            Assert.False(block.Exito);
+            Assert.Equal(99, block.CodigoRespuesta);
+        }
+
+        [Fact]
+        public void Compra_LlaveDeOtraLongitud_ReintentaYCodigo3()
+        {
+            Objetos.DataBlockSolvaTia block = new Cliente().GenerarPaqueteCompra("12345678", 15.50m, "0123", Objetos.TipoCuenta.Credito, false, "TERM0001");
+            Assert.False(block.Exito);
+            Assert.Equal(3, block.CodigoRespuesta);
+            Assert.EndsWith("Estatus => 10", block.Mensaje);
         }
 
         [Fact]

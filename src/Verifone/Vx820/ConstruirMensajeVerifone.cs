@@ -36,9 +36,8 @@ namespace GarviZa.Verifone.Vx820
         public ConstruirMensajeVerifone(MensajeISO __iso)
         {
             MontoT = Utilidades.StringToHexa(__iso.DE004);
-            // When DE054 is present the padding is applied after hex conversion, so a hex string
-            // of 12 or more characters is not padded.
-            MontoA = (__iso.DE054 == null) ? Utilidades.StringToHexa("0".PadLeft(12, '0')) : Utilidades.StringToHexa(__iso.DE054).PadLeft(12, '0');
+            // DE054 is padded to 12 digits before the hex conversion.
+            MontoA = (__iso.DE054 == null) ? Utilidades.StringToHexa("0".PadLeft(12, '0')) : Utilidades.StringToHexa(__iso.DE054.PadLeft(12, '0'));
 
             texto = __iso.DE004.PadLeft(12, '0');
         }

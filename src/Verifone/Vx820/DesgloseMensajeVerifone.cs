@@ -28,7 +28,7 @@ namespace GarviZa.Verifone.Vx820
             {
                  // A "." in the code is read as success, so it is replaced with "00".
                  codigoOperacion = (__elementos == 0) ? "00" : __traza.Substring(0, __elementos);
-                 trazaCompra = __traza.Remove(0, codigoOperacion.Length);
+                 trazaCompra = __traza.Remove(0, __elementos);
                  codigoOperacion = codigoOperacion.Replace(".", "00");
             }
 
@@ -240,7 +240,8 @@ namespace GarviZa.Verifone.Vx820
                     __datosVpos.DE022 = "051";
                     // Chip flow asks for a PIN only when the additional code is "E1A"; stripe
                     // purchases never ask here.
-                    codigoOperacion = OperacionChip((__codigoAdicional.Equals("E1A")) ? true : false, ref __tagEMV, ref __datosVpos, ref __trazaToMercury, ref __codigoAdicional);
+                    // OperacionChip already returns the formatted code.
+                    return OperacionChip((__codigoAdicional.Equals("E1A")) ? true : false, ref __tagEMV, ref __datosVpos, ref __trazaToMercury, ref __codigoAdicional);
                 }
                 else
                 {

@@ -42,10 +42,10 @@ namespace GarviZa.Verifone.Vx820
                 new TeclaPresionada{CodigoTeclado="25",DescripcionTeclado="Pulso el boton #"},
                 new TeclaPresionada{CodigoTeclado="0?",DescripcionTeclado="Pulso el boton CANCELAR"}};
             // The comparison is exact and case-sensitive. An unlisted code yields no entry from
-            // SingleOrDefault.
+            // SingleOrDefault and gets the generic message.
             TeclaPresionada teclaPresionada = teclado.Where(u => u.CodigoTeclado.Equals(Parm02)).SingleOrDefault();
 
-            return teclaPresionada.DescripcionTeclado;
+            return (teclaPresionada != null) ? teclaPresionada.DescripcionTeclado : "Tecla no identificada";
          }
     }
 }
