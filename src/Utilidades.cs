@@ -200,24 +200,24 @@ namespace GarviZa
         /// <summary>
         /// Convierte una cadena de caracteres hexa en un texto plano
         /// </summary>
-        /// <param name="input2">Cadena en hexadecimal</param>
+        /// <param name="cadenaHexa">Cadena en hexadecimal</param>
         /// <returns>Cadena de caracteres</returns>
-        public static String StringHexToIntToChar(String input2)
+        public static String StringHexToIntToChar(String cadenaHexa)
         {
             string valFinal = string.Empty;
-            byte[] input1 = new byte[input2.Length / 2];
+            byte[] input1 = new byte[cadenaHexa.Length / 2];
             int indiceByte = 0;
             string valorCaracter = string.Empty;
-            for (int i = 0; i < input2.Length; i += 2)
+            for (int i = 0; i < cadenaHexa.Length; i += 2)
             {
                 // Each pair becomes one character by its code point, so the output has one
                 // character per input byte.
-                int index2 = Convert.ToInt32(input2.Substring(i, 2), 16);
-                string pa = input2.Substring(i, 2);
-                valorCaracter = Char.ConvertFromUtf32(index2);
-                input1[indiceByte] = Convert.ToByte(index2);
+                int codigo = Convert.ToInt32(cadenaHexa.Substring(i, 2), 16);
+                string pa = cadenaHexa.Substring(i, 2);
+                valorCaracter = Char.ConvertFromUtf32(codigo);
+                input1[indiceByte] = Convert.ToByte(codigo);
                 indiceByte++;
-                valFinal += Char.ConvertFromUtf32(index2);
+                valFinal += Char.ConvertFromUtf32(codigo);
             }
             return valFinal;
         }
@@ -326,7 +326,7 @@ namespace GarviZa
             string __aut = (DE)[38] == null ? "N/A" : (DE)[38];
             string __v = (DE)[39] == null ? "N/A" : (DE)[39];
 
-            Modo_Captura.EsquemaTarjeta __O = new Modo_Captura.EsquemaTarjeta();
+            Modo_Captura.EsquemaTarjeta __esquema = new Modo_Captura.EsquemaTarjeta();
             StringBuilder __cadenaBld = new StringBuilder();
             FileStream fs = null;
 
@@ -336,7 +336,7 @@ namespace GarviZa
 
             // The first six digits of the card number are taken as the issuer prefix; non-digits
             // there throw.
-            __O.IdentificadorEmisor(Convert.ToInt32(__traza.Substring(0, 6)));
+            __esquema.IdentificadorEmisor(Convert.ToInt32(__traza.Substring(0, 6)));
 
             if (!File.Exists(pathLog))
             {
@@ -346,10 +346,10 @@ namespace GarviZa
                 {
                     Byte[] title = new UTF8Encoding(true).GetBytes("     Fecha     ;");
                     fs.Write(title, 0, title.Length);
-                    Byte[] Testrecoge = new UTF8Encoding(true).GetBytes("Código;");
-                    fs.Write(Testrecoge, 0, Testrecoge.Length);
-                    Byte[] _deR = new UTF8Encoding(true).GetBytes(" Producto ;");
-                    fs.Write(_deR, 0, _deR.Length);
+                    Byte[] _codigo = new UTF8Encoding(true).GetBytes("Código;");
+                    fs.Write(_codigo, 0, _codigo.Length);
+                    Byte[] _producto = new UTF8Encoding(true).GetBytes(" Producto ;");
+                    fs.Write(_producto, 0, _producto.Length);
                     Byte[] _tipoCuenta = new UTF8Encoding(true).GetBytes("   Tipo  ;");
                     fs.Write(_tipoCuenta, 0, _tipoCuenta.Length);
                     Byte[] _numeroTarjeta = new UTF8Encoding(true).GetBytes("      Tarjeta      ;");
@@ -368,9 +368,9 @@ namespace GarviZa
 
             __cadenaBld.Append((TiempoTxn()).PadRight(15) + ";");
             __cadenaBld.Append((__rsp).PadLeft(6) + ";");
-            __cadenaBld.Append((__O.Producto).PadRight(10) + ";");
+            __cadenaBld.Append((__esquema.Producto).PadRight(10) + ";");
             // An empty account type falls back to the type found from the card prefix.
-            __cadenaBld.Append(((__cuenta == "") ? __O.Tipo.PadRight(9) : __cuenta.ToUpper().PadRight(9)) + ";");
+            __cadenaBld.Append(((__cuenta == "") ? __esquema.Tipo.PadRight(9) : __cuenta.ToUpper().PadRight(9)) + ";");
             // Only the masked card number is written to the log.
             __cadenaBld.Append((CifrarTarjeta(__traza)).PadRight(19) + ";");
             __cadenaBld.Append((__idSerial).PadRight(11) + ";");
@@ -388,7 +388,7 @@ namespace GarviZa
         public DataBlockSolvaTia ValidaCuenta(Objetos.TipoCuenta __cuenta, string __retorno, Iso8583 __dE)
         {
             Objetos.DataBlockSolvaTia _info = new DataBlockSolvaTia();
-            POS.Cliente cw = new POS.Cliente();
+            POS.Cliente cliente = new POS.Cliente();
 
             // Always returns a failed result with code 4; the approval code "00" only adds the
             // extra call before it returns.
@@ -397,7 +397,7 @@ namespace GarviZa
             _info.Mensaje = "No se pudo procesar la transacción. El tipo de cuenta " + __cuenta.ToString() + " no coincide con la tarjeta utilizada.";
             if (__retorno.Equals("00"))
             {
-                cw.ProcesarRespuesta(BitConverter.ToString(__dE.ToMsg()).Replace("-", ""), "");
+                cliente.ProcesarRespuesta(BitConverter.ToString(__dE.ToMsg()).Replace("-", ""), "");
             }
             return _info;
         }

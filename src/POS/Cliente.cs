@@ -642,17 +642,17 @@ namespace GarviZa.POS
                 // Datablock must be the hex text of a packed message. Two characters make one
                 // byte.
                 iso.Unpack(BinaryGetBytes(Datablock), 0);
-                REST.SolvaTiaResponse Request = JsonConvert.DeserializeObject<REST.SolvaTiaResponse>(Respuesta);
+                REST.SolvaTiaResponse respuestaPasarela = JsonConvert.DeserializeObject<REST.SolvaTiaResponse>(Respuesta);
                 //inicia logica
                 var recibo = new DetalleRecibo();
                 String chip = string.Empty;
 
                 // The gateway response code goes into field 39. The authorisation id goes into
                 // field 55 only on approval "00".
-                iso[39] = Request.responsecode;
+                iso[39] = respuestaPasarela.responsecode;
                 if (iso[39].Equals("00"))
                 {
-                    iso[55] = Request.authid;
+                    iso[55] = respuestaPasarela.authid;
                 }
                 // This second pin pad call hands over the host result. Its code, not the
                 // gateway's, decides the result of this method.
@@ -666,13 +666,13 @@ namespace GarviZa.POS
                     case "00":
                         resp.Exito = true;
                         resp.Mensaje = "Exito";
-                        resp.Paquete = Request;
+                        resp.Paquete = respuestaPasarela;
                         break;
                     // Code "20" leaves Exito false but still returns the gateway data and fills it
                     // with the receipt fields below.
                     case "20":
                         resp.Mensaje = resp.Mensaje = __e.Genericos(Convert.ToInt16(codResponse));
-                        resp.Paquete = Request;
+                        resp.Paquete = respuestaPasarela;
                         break;
                     default:
                         resp.Mensaje = resp.Mensaje = __e.Genericos(Convert.ToInt16(codResponse));
@@ -680,25 +680,25 @@ namespace GarviZa.POS
                 }
                 // The card and EMV receipt fields are copied from what the pin pad left in recibo.
                 // This changes the object already assigned to resp.Paquete.
-                Request.cardline = recibo.tipoTarjeta;
-                Request.cardnumber = recibo.numeroTarjeta;
-                Request.cardtype = recibo.productoTarjeta;
-                Request.tvr = recibo.tvr;
-                Request.arqc = recibo.arqc;
-                Request.tc = recibo.tc;
-                Request.tsi = recibo.tsi;
-                Request.na = recibo.na;
-                Request.aid = recibo.aid;
+                respuestaPasarela.cardline = recibo.tipoTarjeta;
+                respuestaPasarela.cardnumber = recibo.numeroTarjeta;
+                respuestaPasarela.cardtype = recibo.productoTarjeta;
+                respuestaPasarela.tvr = recibo.tvr;
+                respuestaPasarela.arqc = recibo.arqc;
+                respuestaPasarela.tc = recibo.tc;
+                respuestaPasarela.tsi = recibo.tsi;
+                respuestaPasarela.na = recibo.na;
+                respuestaPasarela.aid = recibo.aid;
                 // A declined or missing response is given the local time. An approved one keeps
                 // the gateway time and has its amount separators removed, so "12.50" becomes
                 // "1250".
-                if (Request.responsecode == null || Request.responsecode != "00")
+                if (respuestaPasarela.responsecode == null || respuestaPasarela.responsecode != "00")
                 {
-                    Request.datetime = DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss tt");
+                    respuestaPasarela.datetime = DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss tt");
                 }
                 else
                 {
-                    Request.amount = Request.amount.Replace(".", "").Replace(",", "");
+                    respuestaPasarela.amount = respuestaPasarela.amount.Replace(".", "").Replace(",", "");
                 }
             }
             catch (Exception ex)

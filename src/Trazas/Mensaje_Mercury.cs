@@ -124,11 +124,11 @@ namespace GarviZa.Trazas
                 return MapaCaracteres;
             }
 
-            public CamposActivos(string v1, string v2, string v3)
+            public CamposActivos(string codigoProceso, string posEntryMode, string mapaCaracteres)
             {
-                CodigoProceso = v1;
-                PosEntryMode = v2;
-                MapaCaracteres = v3;
+                CodigoProceso = codigoProceso;
+                PosEntryMode = posEntryMode;
+                MapaCaracteres = mapaCaracteres;
             }
 
             public bool Equals(CamposActivos other)

@@ -29,9 +29,9 @@ namespace GarviZa.Ingenico.iPP320
         /// Returns an empty array when the flag is false, so callers get a zero-length payload
         /// rather than null.
         /// </summary>
-        internal byte[] CF0(bool __p)
+        internal byte[] CF0(bool __configurar)
         {
-            if (__p)
+            if (__configurar)
             {
                 string msgId =                                               "0937";
                 string msgText =                                             Utilidades.StringToHexa("Bs ");
@@ -124,10 +124,10 @@ namespace GarviZa.Ingenico.iPP320
             // and lengthens the payload.
             return Utilidades.HexToByteArray(__mensaje.DE004.PadLeft(12,'0'));
         }
-        string Texto(int __p)
+        string Texto(int __indice)
         {
-            if (__p == 1) return mensaje2; 
-            if (__p == 2) return mensaje3;
+            if (__indice == 1) return mensaje2; 
+            if (__indice == 2) return mensaje3;
             return mensaje4;
         }
         /// <summary>

@@ -157,7 +157,7 @@ namespace GarviZa.Ingenico.iPP320
                     }
                     else if (__tipoOperacion.Equals("ICB")) // CHIP
                     {
-                        string Criptograma = traza.Substring(posicion, 10); //TVR
+                        string tvr = traza.Substring(posicion, 10); //TVR
                         posicion += 10;
                         string infocriptograma = traza.Substring(posicion, 2); //INFO CRIPTOGRAMA
                         posicion += 2;

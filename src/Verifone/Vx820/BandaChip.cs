@@ -6,8 +6,8 @@ namespace GarviZa.Verifone.Vx820
 {
     class Banda : Captura
     {
-        public Banda(MensajeISO x)
-            : base(x)
+        public Banda(MensajeISO mensaje)
+            : base(mensaje)
         {
         }
 
@@ -18,14 +18,14 @@ namespace GarviZa.Verifone.Vx820
             Estructuras.Débito.LlaveTrabajo = null;
             Estructuras.Débito.MensajeProcesado = Estructuras.separador + Utilidades.StringToHexa("PROCESANDO");
             Estructuras.Débito.Flag3DES = null;
-            return "2E" + Utilidades.StringToHexa(x.DE002) + Estructuras.separador;
+            return "2E" + Utilidades.StringToHexa(mensaje.DE002) + Estructuras.separador;
         }
     }
 
     class Chip : Captura
     {
-        public Chip(MensajeISO x)
-            : base(x)
+        public Chip(MensajeISO mensaje)
+            : base(mensaje)
         {
         }
 

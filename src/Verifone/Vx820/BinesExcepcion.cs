@@ -10,11 +10,11 @@ namespace GarviZa.Verifone.Vx820
         /// Compares the whole string, so the caller must pass only the six-digit prefix. A full
         /// card number never matches.
         /// </summary>
-        public bool binesExcepcion(string Parm06) {
+        public bool binesExcepcion(string bin) {
 
             bool respuestaConsulta = false;
 
-            if(bines.Find( r => r == Parm06) != null)
+            if(bines.Find( r => r == bin) != null)
             {
                 respuestaConsulta = true; 
             }

@@ -7,10 +7,10 @@ namespace GarviZa.Verifone.Vx820
     /// </summary>
     abstract class Captura
     {
-        protected GarviZa.Trazas.MensajeISO x;
+        protected GarviZa.Trazas.MensajeISO mensaje;
         public abstract String Datos();
-        public Captura(GarviZa.Trazas.MensajeISO x) {
-            this.x = x;
+        public Captura(GarviZa.Trazas.MensajeISO mensaje) {
+            this.mensaje = mensaje;
         }
     }
 }

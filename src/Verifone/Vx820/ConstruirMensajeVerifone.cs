@@ -140,7 +140,7 @@ namespace GarviZa.Verifone.Vx820
             return Utilidades.HexToByteArray(__modo + __dispositivo);
         }
 
-        internal byte[] SeleccionVerificacionLlaves(out string __p, string __p1)
+        internal byte[] SeleccionVerificacionLlaves(out string __p, string __indiceLlave)
         {
             if (Principal.financiero)
             {
@@ -150,7 +150,7 @@ namespace GarviZa.Verifone.Vx820
             {
                 __p = "Z8";
             }
-            return Utilidades.HexToByteArray(__p1);
+            return Utilidades.HexToByteArray(__indiceLlave);
         }
 
         internal byte[] Z3(int __i, out string __p)

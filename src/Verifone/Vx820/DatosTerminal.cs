@@ -14,16 +14,16 @@ namespace GarviZa.Verifone.Vx820
         /// removed), 11-18 the OS version, 19-24 the application, 25-31 the kernel, 32 the brand
         /// and 33-34 the model. At least 35 characters are needed.
         /// </summary>
-        public string DatosTemporalPinPad(string Parm03) {
+        public string DatosTemporalPinPad(string respuesta) {
             string datosDevice = string.Empty;
             try
             {
-                SerialTerminal = Parm03.Substring(0, 11).Replace("-","");
-                VersionSistemaOp = Parm03.Substring(11, 8);
-                VersionAplicacion = Parm03.Substring(19, 6);
-                VersionKernel = Parm03.Substring(25, 7);
-                MarcaTerminal =   Parm03.Substring(32, 1);
-                ModeloTerminal = Parm03.Substring(33, 2);
+                SerialTerminal = respuesta.Substring(0, 11).Replace("-","");
+                VersionSistemaOp = respuesta.Substring(11, 8);
+                VersionAplicacion = respuesta.Substring(19, 6);
+                VersionKernel = respuesta.Substring(25, 7);
+                MarcaTerminal =   respuesta.Substring(32, 1);
+                ModeloTerminal = respuesta.Substring(33, 2);
 
                 // "00" means every field was read.
                 datosDevice = "00";

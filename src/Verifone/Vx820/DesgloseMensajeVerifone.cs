@@ -43,7 +43,7 @@ namespace GarviZa.Verifone.Vx820
 
         internal string OperacionChip(bool SolicitoPIN, ref TagEMV TagEMVFlujo, ref MensajeISO __datosVpos, ref Iso8583 __trazaToMercury, ref string __tipoOperacion)
         {
-            bool _T9F26 = false; /*Usado para Tarjetas de Credito*/
+            bool _creditoConPin = false; /*Usado para Tarjetas de Credito*/
             if (codigoOperacion == "00")
             {//Código de Respuesta del Terminal VX820
                 TAGS __habilitadosTags = TAGS.T4F;
@@ -56,11 +56,11 @@ namespace GarviZa.Verifone.Vx820
                     }
                     else
                     {
-                        EsquemaTarjeta __BIN = new EsquemaTarjeta();
+                        EsquemaTarjeta __esquema = new EsquemaTarjeta();
                         DetalleRecibo __detalleRecibo = new DetalleRecibo();
-                        __BIN.IdentificadorTarjeta(TagEMV.T4F);
+                        __esquema.IdentificadorTarjeta(TagEMV.T4F);
 
-                        int __framework = 0;
+                        int __formatoPin = 0;
 
                         switch (TagEMV.T9F27)
                         {
@@ -73,22 +73,22 @@ namespace GarviZa.Verifone.Vx820
                                     {
                                         // Framework 3 or 2 is chosen depending on whether the pin
                                         // pad has encryption keys.
-                                        __framework = 3;
+                                        __formatoPin = 3;
                                     }
                                     else
                                     {
-                                        __framework = 2;
+                                        __formatoPin = 2;
                                     }
-                                    new PinBlockData(__framework).ObtienePinblock(trazaCompra.Substring(TagEMV.posicionEmv, trazaCompra.Length - TagEMV.posicionEmv));
+                                    new PinBlockData(__formatoPin).ObtienePinblock(trazaCompra.Substring(TagEMV.posicionEmv, trazaCompra.Length - TagEMV.posicionEmv));
                                     __datosVpos.DE052 = PinBlockData.PinBlock;
                                     __datosVpos.DE053 = PinBlockData.KeySerialNumber;
-                                    if (__BIN.Tipo.Equals("CREDITO"))
+                                    if (__esquema.Tipo.Equals("CREDITO"))
                                     {
                                         __datosVpos.DE003 = "110000";
                                         // Credit cards with a PIN use processing code 110000 on
                                         // input, and field 3 is overwritten to 130000 after the
                                         // message is built.
-                                        _T9F26 = true;
+                                        _creditoConPin = true;
                                     }
                                 }
 
@@ -99,7 +99,7 @@ namespace GarviZa.Verifone.Vx820
                                 __datosVpos.DE014 = TagEMV.T5F24.Substring(0, 4).PadLeft(4, '0');
                                 if (TagEMV.T5F34 == "")
                                 {
-                                    if (__BIN.Producto.Contains("VISA"))
+                                    if (__esquema.Producto.Contains("VISA"))
                                     {
                                         __datosVpos.DE023 = "000";
                                     }
@@ -123,8 +123,8 @@ namespace GarviZa.Verifone.Vx820
                                 }
 
                                 __datosVpos.DE055 = ValidarEmv.Objeto<EtiquetadoEmv>(TagEMV.lista);
-                                irHost.ArmarMensaje(__BIN.Tipo, __datosVpos);
-                                if (_T9F26)
+                                irHost.ArmarMensaje(__esquema.Tipo, __datosVpos);
+                                if (_creditoConPin)
                                 {
                                     irHost.messageIso_VPOS[3] = "130000";
                                 }
@@ -133,9 +133,9 @@ namespace GarviZa.Verifone.Vx820
                             case "40":
                                 if (__tipoOperacion.Equals("E13"))
                                 {
-                                     if (__BIN.Existe && Properties.Settings.Default.flagDetalle)//Factura
+                                     if (__esquema.Existe && Properties.Settings.Default.flagDetalle)//Factura
                                      {
-                                         __datosVpos.infoRecibo = __detalleRecibo.detalleRecibo(__detalleRecibo, TagEMVFlujo, __BIN);
+                                         __datosVpos.infoRecibo = __detalleRecibo.detalleRecibo(__detalleRecibo, TagEMVFlujo, __esquema);
                                      }
                                      else
                                      {
@@ -147,7 +147,7 @@ namespace GarviZa.Verifone.Vx820
                                 }
                                 break;
                             case "00":
-                                __datosVpos.infoRecibo = __detalleRecibo.detalleRecibo(__detalleRecibo, TagEMVFlujo, __BIN);
+                                __datosVpos.infoRecibo = __detalleRecibo.detalleRecibo(__detalleRecibo, TagEMVFlujo, __esquema);
                                 if (TagEMV.T8A.Equals("Z1"))
                                 {
                                     codigoOperacion = "10";

@@ -15,7 +15,7 @@ namespace GarviZa.Verifone.Vx820
         public static string PinBlock { get; set; } //16N
 
         /// <summary>
-        /// Chooses which fields the PIN reply contains, by key in EstrucutraPin. Option 0 reads
+        /// Chooses which fields the PIN reply contains, by key in EstructuraPin. Option 0 reads
         /// 1+2+2+16 = 21 characters. Option 1 reads 1+20+16 = 37. Option 2 reads 2+2+16 = 20.
         /// Option 3 makes the key serial length variable.
         /// </summary>
@@ -54,7 +54,7 @@ namespace GarviZa.Verifone.Vx820
         /// number, 4 PIN block. A new dictionary is returned on each call, so option 3 changing the
         /// width never alters the defaults.
         /// </summary>
-        public static Dictionary<int,int> EstrucutraPin()
+        public static Dictionary<int,int> EstructuraPin()
         {
             Dictionary<int, int> estructurapin = new Dictionary<int, int>
             {
@@ -107,12 +107,12 @@ namespace GarviZa.Verifone.Vx820
             }
         }
 
-        internal void ObtienePinblock(string parm01)
+        internal void ObtienePinblock(string datosPin)
         {
             int PosicionInicial = 0;
             bool BanLengthPin = true;
 
-            Dictionary<int, int> EstPin = EstrucutraPin();
+            Dictionary<int, int> EstPin = EstructuraPin();
 
             // Fields are read one after another from the start of the string. The order in Formato
             // is the order they appear in the reply.
@@ -127,7 +127,7 @@ namespace GarviZa.Verifone.Vx820
                     {
                         // Substring throws if the reply is shorter than the sum of the selected
                         // widths.
-                        Asignacion(i, parm01.Substring(PosicionInicial, entry.Value));
+                        Asignacion(i, datosPin.Substring(PosicionInicial, entry.Value));
                         PosicionInicial += entry.Value;
 
                         if (variable && LongitudPin != null && BanLengthPin)

@@ -16,11 +16,11 @@ namespace GarviZa.Verifone.Vx820
         /// An empty code is treated as "99", so a reply with no status reads as "Sin respuesta"
         /// instead of "Operación Invalida".
         /// </summary>
-        public string statusOperacion(string Parm01) {
+        public string statusOperacion(string codigo) {
          
-            if(Parm01 == "")
+            if(codigo == "")
             {
-                Parm01 = "99";
+                codigo = "99";
             }
 
             // The table is rebuilt on every call. Codes should stay unique, because only the first
@@ -66,7 +66,7 @@ namespace GarviZa.Verifone.Vx820
             };
             // The match is exact and case-sensitive, so "a1" does not match "A1", and padded codes
             // such as "00 " match nothing.
-            IEnumerable<StatusOperacion> response = listaStatus.Where(v => v.Codigo.Equals(Parm01));
+            IEnumerable<StatusOperacion> response = listaStatus.Where(v => v.Codigo.Equals(codigo));
 
             // Any code not in the table, including a well-formed but unlisted one such as "07",
             // falls through to the generic message.

@@ -11,7 +11,7 @@ namespace GarviZa.Verifone.Vx820
         public string CodigoTeclado { get; set; }
         public string DescripcionTeclado { get; set; }
 
-        public string teclaPresionada(string Parm02) {
+        public string teclaPresionada(string codigoTecla) {
 
             // Key codes do not follow the key labels. For example, "05" is key 4 and "14" is key
             // 0. "0&" and "0?" are codes in their own right. Keep each code unique, because
@@ -43,7 +43,7 @@ namespace GarviZa.Verifone.Vx820
                 new TeclaPresionada{CodigoTeclado="0?",DescripcionTeclado="Pulso el boton CANCELAR"}};
             // The comparison is exact and case-sensitive. An unlisted code yields no entry from
             // SingleOrDefault and gets the generic message.
-            TeclaPresionada teclaPresionada = teclado.Where(u => u.CodigoTeclado.Equals(Parm02)).SingleOrDefault();
+            TeclaPresionada teclaPresionada = teclado.Where(u => u.CodigoTeclado.Equals(codigoTecla)).SingleOrDefault();
 
             return (teclaPresionada != null) ? teclaPresionada.DescripcionTeclado : "Tecla no identificada";
          }

@@ -10,10 +10,10 @@ namespace GarviZa.Verifone.Vx820
         /// Returns true when the code is not one of the listed operations. The comparison is exact,
         /// so "z1" counts as unlisted.
         /// </summary>
-        public bool tipoOperacion(string Parm05) {
+        public bool tipoOperacion(string codigo) {
 
            
-            if(EDC.Find(r => r.Equals(Parm05)) == null)
+            if(EDC.Find(r => r.Equals(codigo)) == null)
             {
                 return true;
             }
