@@ -131,7 +131,7 @@ namespace GarviZa
                 output += Convert.ToInt32(bin.Substring(i, posiciones), 2).ToString("X" + (posiciones + 3) / 4);
                 i += posiciones;
             }
-            return output.ToString();
+            return output;
         }
 
         public static string TiempoTxn()
@@ -189,7 +189,7 @@ namespace GarviZa
                     // the end, e.g. "12345" with factor 2 gives {12, 345}.
                     indice = indice - factor;
                     i--;
-                    lista[i] = Convert.ToInt32(CadenaChar.ToString().Substring(indice, CadenaChar.Length - indice));
+                    lista[i] = Convert.ToInt32(CadenaChar.Substring(indice, CadenaChar.Length - indice));
                     indice = indice + factor;
                 }
                 i++;
@@ -205,18 +205,11 @@ namespace GarviZa
         public static String StringHexToIntToChar(String cadenaHexa)
         {
             string valFinal = string.Empty;
-            byte[] input1 = new byte[cadenaHexa.Length / 2];
-            int indiceByte = 0;
-            string valorCaracter = string.Empty;
             for (int i = 0; i < cadenaHexa.Length; i += 2)
             {
                 // Each pair becomes one character by its code point, so the output has one
                 // character per input byte.
                 int codigo = Convert.ToInt32(cadenaHexa.Substring(i, 2), 16);
-                string pa = cadenaHexa.Substring(i, 2);
-                valorCaracter = Char.ConvertFromUtf32(codigo);
-                input1[indiceByte] = Convert.ToByte(codigo);
-                indiceByte++;
                 valFinal += Char.ConvertFromUtf32(codigo);
             }
             return valFinal;
@@ -292,8 +285,7 @@ namespace GarviZa
         {
             // Sets the shared static factor from the Windows major and minor version; major
             // versions other than 5 and 6, and 6.0, leave factor unchanged.
-            int a = Environment.OSVersion.Version.Major;
-            switch (a)
+            switch (Environment.OSVersion.Version.Major)
             {
                 case 5:
                     factor = 1.15;

@@ -80,9 +80,7 @@ namespace GarviZa.Modo_Captura
         /*NOTACIÓN SE UTILIZA ref PARA QUE SE MODIFIQUE __tipoOperacion SY codigoOperacion Y EL VALOR ESTE DISPONIBLE INDISTINTAMNETE DE DÓNDE SE LLAME */
         internal static void ValidacionBanda(ref MensajeISO __datosVpos, ref string codigoOperacion, ref string __tipoOperacion, Trazas.Mensaje_Mercury irHost, Char __terminal)
         {
-            Int32 Servicio = CodigoServicio;
-
-            switch (Servicio)
+            switch (CodigoServicio)
             {
                 /*FALLBACK O BANDA*/
                 case 101: //FALLBACK MAESTRO CREDITO

@@ -18,7 +18,7 @@ namespace GarviZa.Modo_Captura
                 // builder, because hex tags contain no 'T'.
                 datos.Append(item.Key).Remove(datos.ToString().LastIndexOf('T'), 1);
                 Etiqueta = item.Key.Remove(0, 1);
-                if (item.Value.Flag && item.Value.Valor != null && item.Value.Flag && item.Value.Valor != "")
+                if (item.Value.Flag && item.Value.Valor != null && item.Value.Valor != "")
                 {
                     // The length is the value's byte count in 2 hex digits; for example an
                     // 8-hex-digit value gives "04". Values over 255 bytes would produce 3 digits.

@@ -113,7 +113,6 @@ namespace GarviZa.POS
         /// <param name="__merchant"></param>
         public Objetos.DataBlockSolvaTia GenerarPaquetePresente(Objetos.Merchant __merchant)
         {
-            Objetos.RespuestaSolvaTia r = new Objetos.RespuestaSolvaTia();
             Objetos.TipoCuenta tipoC = (Objetos.TipoCuenta)__merchant.TipoCuenta;
             Excepciones __e = new Excepciones(tipoC);
             Objetos.DataBlockSolvaTia block = new Objetos.DataBlockSolvaTia();
@@ -144,7 +143,7 @@ namespace GarviZa.POS
                 // and then "000000001550". The format has no decimal places, so the value is
                 // rounded to a whole number. The Replace calls only strip any separator that might
                 // remain.
-                iso[4] = (__merchant.Monto * 100).ToString("000000000000").Replace(".", "").Replace(",", ""); ;
+                iso[4] = (__merchant.Monto * 100).ToString("000000000000").Replace(".", "").Replace(",", "");
                 iso[41] = __merchant.Terminal;
                 // Field 54 carries the extra amount only for operations 1 and 7. Otherwise it is
                 // cleared, so a value from an earlier pass of the loop is not kept.
@@ -177,7 +176,7 @@ namespace GarviZa.POS
                             // An empty gateway reply makes ProcesarRespuesta substitute a no-host
                             // answer with response code 96. This closes the operation on the pin
                             // pad before the mismatch error is returned.
-                            r = new Cliente().ProcesarRespuesta(iso8583, "");
+                            new Cliente().ProcesarRespuesta(iso8583, "");
                             return block;
                         }
                     }
@@ -187,14 +186,14 @@ namespace GarviZa.POS
                         {
                             block.CodigoRespuesta = 39;
                             block.Mensaje = __e.Genericos(block.CodigoRespuesta);
-                            r = new Cliente().ProcesarRespuesta(iso8583, "");
+                            new Cliente().ProcesarRespuesta(iso8583, "");
                             return block;
                         }
                         else if (chip == "DEB" && __merchant.MontoAdicional > 0)
                         {
                             block.CodigoRespuesta = 38;
                             block.Mensaje = __e.Genericos(block.CodigoRespuesta);
-                            r = new Cliente().ProcesarRespuesta(iso8583, "");
+                            new Cliente().ProcesarRespuesta(iso8583, "");
                             return block;
                         }
                     }
@@ -333,7 +332,7 @@ namespace GarviZa.POS
             while (!full)
             {
                 iso[3] = "004000";
-                iso[4] = (Monto * 100).ToString("000000000000").Replace(".", "").Replace(",", ""); ;
+                iso[4] = (Monto * 100).ToString("000000000000").Replace(".", "").Replace(",", "");
                 iso[22] = "051";
                 iso[52] = LlavePinPad;
 
@@ -347,7 +346,7 @@ namespace GarviZa.POS
                         // On a debit read, the account-type digits of the processing code come
                         // from TipoCuenta. Ahorro gives 10, FAL gives 40, and Corriente or any
                         // other type gives 20.
-                        if (chip != null && chip == "DEB")
+                        if (chip == "DEB")
                         {
                             switch (TipoCuenta)
                             {
@@ -383,8 +382,7 @@ namespace GarviZa.POS
                     default:
                         // Each unrecognised code uses up one attempt and waits five seconds.
                         // Attempts 1 to 10 retry; the eleventh sets code 3.
-                        var bucle_int = Int32.Parse(bucle.ToString());
-                        if (bucle_int <= 10)
+                        if (bucle <= 10)
                         {
                             bucle += 1;
                             Thread.Sleep(5000);
@@ -432,10 +430,9 @@ namespace GarviZa.POS
                 sb.Append("DataBlock=" + BitConverter.ToString(iso.ToMsg()).Replace("-", ""));
                 iso[2] = card;
                 client.PostData = sb.ToString();
-                client.ContentType = "application/x-www-form-urlencoded";
                 // The response string is not read here. MakeRequest returns "404" on a
                 // WebException instead of throwing.
-                var response = client.MakeRequest("");
+                client.MakeRequest("");
                 #endregion
             }
             #endregion
@@ -458,7 +455,7 @@ namespace GarviZa.POS
             {
                 Respuesta.Mensaje = "Iniciado Bucle";
                 iso[3] = "004000";
-                iso[4] = (Monto * 100).ToString("000000000000").Replace(".", "").Replace(",", ""); ;
+                iso[4] = (Monto * 100).ToString("000000000000").Replace(".", "").Replace(",", "");
                 iso[41] = Terminal;
                 // The working key must be exactly 32 characters. Otherwise the pin pad is not
                 // called at all, and the code is set to "10" so the default retry branch handles
@@ -522,7 +519,7 @@ namespace GarviZa.POS
                         // card uses 00.
                         if (Anulacion)
                         {
-                            if (chip != null && chip == "DEB")
+                            if (chip == "DEB")
                             {
                                 switch (TipoCuenta)
                                 {
@@ -546,7 +543,7 @@ namespace GarviZa.POS
                             Respuesta.Exito = true;
                             break;
                         }
-                        if (chip != null && chip == "DEB")
+                        if (chip == "DEB")
                         {
                             switch (TipoCuenta)
                             {
@@ -582,8 +579,7 @@ namespace GarviZa.POS
                     default:
                         // There are five retries here, each after a five-second pause. The sixth
                         // failure returns code 3 with the raw status appended.
-                        var bucle_int = Int32.Parse(bucle.ToString());
-                        if (bucle_int <= 5)
+                        if (bucle <= 5)
                         {
                             bucle += 1;
                             Thread.Sleep(5000);
@@ -600,7 +596,7 @@ namespace GarviZa.POS
                 if (Respuesta.Exito == false)
                     return Respuesta;
                 //Pasa a finalizar la operacion en caso de que todo fuera bien.
-                iso[4] = (Monto * 100).ToString("000000000000").Replace(".", "").Replace(",", ""); ;
+                iso[4] = (Monto * 100).ToString("000000000000").Replace(".", "").Replace(",", "");
                 iso[14] = null;
                 iso[49] = null;
                 // The cedula must parse as an int. For example, "12345678" becomes "000012345678".
@@ -671,11 +667,11 @@ namespace GarviZa.POS
                     // Code "20" leaves Exito false but still returns the gateway data and fills it
                     // with the receipt fields below.
                     case "20":
-                        resp.Mensaje = resp.Mensaje = __e.Genericos(Convert.ToInt16(codResponse));
+                        resp.Mensaje = __e.Genericos(Convert.ToInt16(codResponse));
                         resp.Paquete = respuestaPasarela;
                         break;
                     default:
-                        resp.Mensaje = resp.Mensaje = __e.Genericos(Convert.ToInt16(codResponse));
+                        resp.Mensaje = __e.Genericos(Convert.ToInt16(codResponse));
                         return resp;
                 }
                 // The card and EMV receipt fields are copied from what the pin pad left in recibo.

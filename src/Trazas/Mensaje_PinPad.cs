@@ -47,8 +47,7 @@ namespace GarviZa.Trazas
             mensaje.Add(Utilidades.HexToByteArray(FinMensaje));
 
             /*CÁLCULO LRC 8585DATA03LRC*/
-            List<byte[]> ItemsCabeceraLrc = new List<byte[]>();
-            ItemsCabeceraLrc = mensaje.ToList();
+            List<byte[]> ItemsCabeceraLrc = mensaje.ToList();
             // Drops the start bytes, then the 06 prefix at index 0. The LRC therefore covers type
             // through end bytes. Removing them in this order keeps the indexes valid.
             if (Cabecera) ItemsCabeceraLrc.RemoveAt(1);

@@ -37,7 +37,7 @@ namespace GarviZa.Ingenico.iPP320
                 string msgText =                                             Utilidades.StringToHexa("Bs ");
 
                 // Ten hex digits, five bytes of idle settings, kept as literal digits.
-                string cfgIDLE =                                             "6" + "0" + "0" + "0" + "F" + "0" + "F" + "0" + "4" + "0";
+                string cfgIDLE =                                             "6000F0F040";
                 // The eight configured bits are joined most significant first (bit 7 down to bit
                 // 0) and turned into one byte of hex, padded to two digits.
                 string cfgPinParam =                                         Utilidades.BinToHex(Properties.Settings.Default.Op1b7

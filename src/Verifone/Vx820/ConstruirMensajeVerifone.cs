@@ -1,4 +1,3 @@
-using GarviZa.Verifone.Vx820;
 using GarviZa.Trazas;
 using System;
 using System.Collections.Generic;
@@ -93,9 +92,8 @@ namespace GarviZa.Verifone.Vx820
 
             if (__trazaVpos.DE055 != null && __trazaVpos.DE055 != "")
             {
-                int __posicion = 0;
                 // DesgloseChip expects a three-digit length prefix ahead of the tag data.
-                TagEMV.DesgloseChip(__posicion, __trazaVpos.DE055.Length.ToString().PadLeft(3, '0') + __trazaVpos.DE055, ref __habilitadosTags, 'V');
+                TagEMV.DesgloseChip(0, __trazaVpos.DE055.Length.ToString().PadLeft(3, '0') + __trazaVpos.DE055, ref __habilitadosTags, 'V');
             }
             switch (__trazaVpos.DE039)
             {

@@ -241,7 +241,7 @@ namespace GarviZa.Verifone.Vx820
                     // Chip flow asks for a PIN only when the additional code is "E1A"; stripe
                     // purchases never ask here.
                     // OperacionChip already returns the formatted code.
-                    return OperacionChip((__codigoAdicional.Equals("E1A")) ? true : false, ref __tagEMV, ref __datosVpos, ref __trazaToMercury, ref __codigoAdicional);
+                    return OperacionChip(__codigoAdicional.Equals("E1A"), ref __tagEMV, ref __datosVpos, ref __trazaToMercury, ref __codigoAdicional);
                 }
                 else
                 {

@@ -72,7 +72,7 @@ namespace GarviZa.Verifone.Vx820
             // falls through to the generic message.
             if (response.Count() > 0)
             {
-                return response.First().Descripcion.ToString();
+                return response.First().Descripcion;
             }
             else
             {
